@@ -118,7 +118,7 @@ namespace Velnelor
             if (Information.Mode == BE_SystemType.RunningMode.Bootloader)
             {
                 ResourceManager resources = new ResourceManager("Velnelor.Language.Other", Assembly.GetExecutingAssembly());
-                Text = resources.GetString("Main_Verbonden_bootloader");
+                Text = String.Format(resources.GetString("Main_Verbonden_bootloader"), Information.Bootloader.Major, Information.Bootloader.Minor);
                 simpleButton1.Enabled = false;
                 simpleButton2.Enabled = true;
                 simpleButton3.Enabled = false;
@@ -131,7 +131,7 @@ namespace Velnelor
             else
             {
                 ResourceManager resources = new ResourceManager("Velnelor.Language.Other", Assembly.GetExecutingAssembly());
-                Text = resources.GetString("Main_Verbonden");
+                Text = String.Format(resources.GetString("Main_Verbonden"), Information.Firmware.Major, Information.Firmware.Minor);
                 xtraTabControl1.Enabled = true;
                 simpleButton1.Enabled = true;
                 simpleButton2.Enabled = true;

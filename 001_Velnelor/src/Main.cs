@@ -330,15 +330,6 @@ namespace Velnelor {
         /// </summary>
         private Diagnostic Diag;
 
-        /// <summary>
-        /// InitializeComponent creates every control field above; nothing may touch those fields
-        /// before this call.
-        /// </summary>
-        public Main() {
-            InitializeComponent();
-        }
-
-
         protected override void Dispose(bool disposing)
         {
             // With disposing false the call comes from finalization, where other managed objects
@@ -357,10 +348,10 @@ namespace Velnelor {
 
     /// <summary>
     /// Holds the latest live readings for the motor, diesel, analog, digital, logic and relay
-    /// channels. It has no constructor, so every array stays null and every Byte and Boolean stays
-    /// 0 or false until code assigns them.
+    /// channels. Its constructor (Diagnostic.cs) sets none of them, so every array stays null and
+    /// every Byte and Boolean stays 0 or false until code assigns them.
     /// </summary>
-    public class Diagnostic
+    public partial class Diagnostic : DevExpress.XtraEditors.XtraForm
     {
         public Byte Cycle_Counter;  // cyclus in bereik 0 .. 4
 
