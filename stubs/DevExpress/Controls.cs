@@ -54,13 +54,18 @@ namespace DevExpress.XtraEditors
     }
 
     /// <summary>
-    /// A value outside Minimum..Maximum is brought to the nearest limit instead of throwing.
+    /// Value takes in typed text first; a value outside Minimum..Maximum is brought to the nearest
+    /// limit instead of throwing.
     /// </summary>
     public class SpinEdit : NumericUpDown
     {
         public new decimal Value
         {
-            get { return base.Value; }
+            get
+            {
+                if (UserEdit) ValidateEditText();
+                return base.Value;
+            }
             set { base.Value = Math.Max(Minimum, Math.Min(Maximum, value)); }
         }
     }
