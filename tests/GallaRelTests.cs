@@ -35,11 +35,15 @@ namespace Tests
             BE_Device Device = Unit.Connect();
             Record100 Written = new Record100 { Data = Enumerable.Range(0, 100).Select(I => (byte)(I * 3 + 1)).ToArray() };
             BE_Parameters<Record100> Module = new BE_Parameters<Record100>(Device.Endpoints[2], 2, 3, 4, 100);
+            Record100 Before = Module.Read();
 
             Module.Write(Written);
             Module.Save();
 
             Assert.Equal(Written.Data, Module.Read().Data);
+            // The other tests read this configuration as the program's.
+            Module.Write(Before);
+            Module.Save();
         }
 
         [Fact]
@@ -53,14 +57,15 @@ namespace Tests
         }
 
         [Fact]
-        public void ClockIsSetAndReadBack()
+        public void LocalClockIsSetAndReadBackAsUtcAndLocal()
         {
             BE_Device Device = Unit.Connect();
-            DateTime Set = new DateTime(2031, 2, 3, 4, 5, 6);
+            DateTime Set = new DateTime(2031, 2, 3, 4, 5, 6, DateTimeKind.Local);
 
-            Device.System.SetDateTimeUTC(Set);
+            Device.System.SetDateTimeLocal(Set);
 
-            Assert.InRange(Device.System.GetDateTimeUTC(), Set, Set.AddSeconds(2));
+            Assert.InRange(Device.System.GetDateTimeUTC(), Set.ToUniversalTime(), Set.ToUniversalTime().AddSeconds(2));
+            Assert.InRange(Device.System.GetDateTimeLocal(), Set, Set.AddSeconds(2));
         }
 
         [Fact]
@@ -95,6 +100,15 @@ namespace Tests
             Assert.Equal(BE_UpdateType.ProgramError.Ok, Program(Device, Unit.Hex(107), P => Percent = P));
             Assert.Equal(100, Percent);
             Unit.Pump(() => Device.IsConnected && Device.System.Information.Mode == BE_SystemType.RunningMode.Firmware);
+        }
+
+        [Fact]
+        public void AbortedUpdateStopsAfterTheBatchInProgress()
+        {
+            BE_Device Device = Unit.Connect();
+
+            Assert.Equal(BE_UpdateType.ProgramError.Abort, Program(Device, Unit.Hex(107), P => { if (P > 0) Device.Update.Abort(); }));
+            Unit.Reboot(Device, BE_SystemType.RunningMode.Firmware);
         }
 
         [Fact]

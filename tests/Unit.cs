@@ -1,17 +1,51 @@
 using System;
+using System.IO;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using GallaRel;
+using Xunit;
 
 namespace Tests
 {
     /// <summary>
-    /// Connects to the stand-in unit and runs the message loop that its notifier events need.
+    /// Tests share one stand-in unit; its status record comes from the file named by STANDIN_STATE.
     /// </summary>
+    [CollectionDefinition("Unit")]
+    public class UnitCollection : ICollectionFixture<Unit.StateFile>
+    {
+    }
+
     static class Unit
     {
         public const string Guid = "{e38f89fb-911d-4821-9f22-e76a460aa477}";
+        static int Writes;
+        public static readonly string StatePath = Path.Combine(Path.GetTempPath(), "velnelor-tests-state.bin");
+
+        public class StateFile
+        {
+            public StateFile()
+            {
+                WriteState(0, 0);
+                Environment.SetEnvironmentVariable("STANDIN_STATE", StatePath);
+            }
+        }
+
+        /// <summary>
+        /// A status record with T1 21.5 present, digital input 2 closed, and the given alarm word and filter hours.
+        /// </summary>
+        public static void WriteState(uint Alarm, uint FilterHours)
+        {
+            byte[] State = new byte[148];
+            BitConverter.GetBytes(21.5f).CopyTo(State, 12);
+            State[32] = 1;
+            State[45] = 1;
+            BitConverter.GetBytes(Alarm).CopyTo(State, 132);
+            BitConverter.GetBytes(FilterHours).CopyTo(State, 140);
+            File.WriteAllBytes(StatePath, State);
+            // The unit takes the file in again when its time changes.
+            File.SetLastWriteTimeUtc(StatePath, new DateTime(2000, 1, 1).AddSeconds(++Writes));
+        }
 
         public static void Pump(Func<bool> Done, int Milliseconds = 15000)
         {
@@ -44,6 +78,16 @@ namespace Tests
         }
 
         /// <summary>
+        /// Reboots the unit into a mode and waits until the device is back in it.
+        /// </summary>
+        public static void Reboot(BE_Device Device, BE_SystemType.RunningMode Mode)
+        {
+            Device.System.Reboot(Mode);
+            Pump(() => !Device.IsConnected);
+            Pump(() => Device.IsConnected && Device.System.Information.Mode == Mode);
+        }
+
+        /// <summary>
         /// One Intel HEX record with its checksum, ending in CR LF.
         /// </summary>
         public static string Record(byte Type, ushort Address, params byte[] Data)
@@ -61,7 +105,7 @@ namespace Tests
         }
 
         /// <summary>
-        /// A small firmware image whose version word (major*100+minor) lies 4096 bytes past its first data record.
+        /// A small firmware image (35 lines) whose version word (major*100+minor) lies 4096 bytes past its first data record.
         /// </summary>
         public static byte[] Hex(int Version)
         {
