@@ -34,7 +34,7 @@ namespace Velnelor
             this.labelControl1.Location = new Point(12, 12);
             this.labelControl2.Location = new Point(190, 12);
             resources.ApplyResources(this, "$this");
-            this.ClientSize = new Size(340, 400);
+            this.ClientSize = new Size(340, 330);
             this.Controls.AddRange(new Control[] { this.labelControl1, this.labelControl2 });
             this.FormBorderStyle = FormBorderStyle.FixedDialog;
             this.MaximizeBox = false;

@@ -159,7 +159,8 @@ namespace DevExpress.XtraEditors.Controls
 {
     public class ImageComboBoxItem
     {
-        public string Description { get; private set; }
+        private readonly string Description;
+
         public object Value { get; private set; }
 
         public ImageComboBoxItem(string Description, object Value)
