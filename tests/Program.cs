@@ -1,5 +1,8 @@
 using System;
+using System.Linq;
 using System.Reflection;
+using System.Windows.Forms;
+using DevExpress.XtraEditors;
 using Velnelor;
 
 namespace Tests
@@ -33,6 +36,14 @@ namespace Tests
         public static object Call(object Target, string Name, params object[] Arguments)
         {
             return Target.GetType().GetMethod(Name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).Invoke(Target, Arguments);
+        }
+
+        /// <summary>
+        /// Types text into a spin editor's box as a user does.
+        /// </summary>
+        public static void Type(SpinEdit Edit, string Text)
+        {
+            Edit.Controls.OfType<TextBox>().Single().Text = Text;
         }
 
         /// <summary>

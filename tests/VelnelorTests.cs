@@ -128,12 +128,14 @@ namespace Tests
         {
             using (Main Window = Start())
             {
-                Get<SpinEdit>(Window, "spinEdit3").Value = 5;
+                Type(Get<SpinEdit>(Window, "spinEdit3"), "5");
+                Type(Get<SpinEdit>(Window, "spinEdit2"), "7");
                 Raise(Window, "simpleButton1_Click");
 
                 // After a reboot the unit works from what it saved.
                 Unit.Reboot(Get<BE_Device>(Window, "Device"), BE_SystemType.RunningMode.Firmware);
                 Assert.Equal(5, Parameters.USBParametersConfig.Read().DateTime.TimeZone);
+                Assert.Equal(7, Parameters.USBParametersConfig.Read().Modbus.SlaveID);
             }
         }
 
@@ -239,18 +241,21 @@ namespace Tests
                 Program8.Dagen = 0x3E;
                 Program8.Stop_Minute = 15;
                 Program8.Ventilation_TV = 45;
-                SetPoint.Value = 21.5m;
+                Type(Get<SpinEdit>(Program8, "spinEdit1"), "6");
+                Type(SetPoint, (21.5).ToString());
                 Call(Window, "ControlsToStruct");
                 Fileparameters.Save(TempFile, Parameters.Config);
 
                 Program8.Dagen = 0;
-                SetPoint.Value = 0;
                 Call(Window, "ControlsToStruct");
+                // Typed but not taken in: loading the file shows the file's value again.
+                Type(SetPoint, "0");
                 Fileparameters.Load(TempFile, ref Parameters.Config);
                 Call(Window, "StructToControls");
 
                 Assert.True(Program8.Actief);
                 Assert.Equal(0x3E, Program8.Dagen);
+                Assert.Equal(6, Program8.Start_Hour);
                 Assert.Equal(15, Program8.Stop_Minute);
                 Assert.Equal(45, Program8.Ventilation_TV);
                 Assert.Equal(21.5m, SetPoint.Value);

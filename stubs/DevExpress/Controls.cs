@@ -54,8 +54,9 @@ namespace DevExpress.XtraEditors
     }
 
     /// <summary>
-    /// Value takes in typed text first; a value outside Minimum..Maximum is brought to the nearest
-    /// limit instead of throwing.
+    /// Value is what the box shows: it takes in typed text first, and a value set is shown even when
+    /// it equals the old one. A value outside Minimum..Maximum is brought to the nearest limit
+    /// instead of throwing.
     /// </summary>
     public class SpinEdit : NumericUpDown
     {
@@ -63,10 +64,14 @@ namespace DevExpress.XtraEditors
         {
             get
             {
-                if (UserEdit) ValidateEditText();
+                ValidateEditText();
                 return base.Value;
             }
-            set { base.Value = Math.Max(Minimum, Math.Min(Maximum, value)); }
+            set
+            {
+                base.Value = Math.Max(Minimum, Math.Min(Maximum, value));
+                UpdateEditText();
+            }
         }
     }
 
