@@ -274,15 +274,19 @@ namespace Tests
         public void LoadRefusesWrongSizeWrongCrcAndNewerVersions()
         {
             Parameters.TParametersConfig Config = Parameters.ByteArrayToStructure<Parameters.TParametersConfig>(new byte[368]);
-            Config.Version = 107;
             Fileparameters.Save(TempFile, Config);
             byte[] Good = File.ReadAllBytes(TempFile);
             byte[] Flipped = (byte[])Good.Clone();
             Flipped[20] ^= 1;
-            Config.Version = 108;
-            Fileparameters.Save(TempFile, Config);
-            byte[] Newer = File.ReadAllBytes(TempFile);
+            byte[] Newer = (byte[])Good.Clone();
+            Newer[8] = 108;
+            int Crc = 0;
+            CRCModbus Modbus = new CRCModbus();
+            foreach (byte B in Newer.Skip(8)) Crc = Modbus.CRCCheck(Crc, B);
+            BitConverter.GetBytes(Crc).CopyTo(Newer, 4);
 
+            // The file carries this program's version, whatever the configuration held.
+            Assert.Equal(107u, BitConverter.ToUInt32(Good, 8));
             Assert.Null(LoadError(Good));
             Assert.Equal("file size error", LoadError(Good.Concat(new byte[1]).ToArray()));
             Assert.Equal("CRC error", LoadError(Flipped));

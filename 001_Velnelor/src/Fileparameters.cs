@@ -23,7 +23,8 @@ namespace Velnelor
         public static void Save(string Filename, Parameters.TParametersConfig Config)
         {
             // The CRC and the length header are both computed from this byte image, so the bytes
-            // written must be exactly this array.
+            // written must be exactly this array, stamped with this program's file version.
+            Config.Version = Convert.ToUInt32((File_version.Major * 100) + File_version.Minor);
             byte[] Data = Parameters.StructureArrayToByte<Parameters.TParametersConfig>(Config);
             // The CRC starts from 0 and is folded one byte at a time over the payload. Load uses
             // the same start value and order, so both sides must keep them.
@@ -47,8 +48,6 @@ namespace Velnelor
                     // from offset 8.
                     writer.Write(Data.Length);
                     writer.Write(CRC);
-
-                    Config.Version = Convert.ToUInt32((File_version.Major * 100) + File_version.Minor);
 
                     
 

@@ -178,6 +178,7 @@ namespace Velnelor
             DiagActief = true;
             Diag.ShowDialog();
             DiagActief = false;
+            Diag.Dispose();
         }
 
         /// <summary>

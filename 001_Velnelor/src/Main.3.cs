@@ -407,7 +407,8 @@ namespace Velnelor
                     e.Graphics.DrawString(resources.GetString("Main_EWT_Inactief"), drawFont, drawBrush, point);
                 }
             }
-            
+            drawFont.Dispose();
+            drawBrush.Dispose();
         }
         private void Main_FormClosing(object sender, FormClosingEventArgs e)
         {
