@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text;
+using System.Windows.Forms;
 using GallaRel;
 using Xunit;
 
@@ -19,6 +20,11 @@ namespace Tests
         [Fact]
         public void ArrivalCarriesTheUnitsInformation()
         {
+            // Before a unit arrives, an exchange fails with the no-device error itself.
+            BE_Device Absent = new BE_Device(new Form(), "{00000000-0000-0000-0000-000000000001}", 30);
+            Assert.Throws<BE_NoDeviceException>(() => Absent.Endpoints[2].CompleteWriteReadProcess(0xFF));
+            Assert.Throws<BE_NoDeviceException>(() => Absent.System.GetDateTimeUTC());
+
             BE_SystemType.Information Information;
             BE_Device Device = Unit.Connect(out Information);
 
@@ -79,6 +85,10 @@ namespace Tests
             Assert.True(BE_Version.Get(ref V, Unit.Hex(108), 0x1000));
             Assert.Equal(new Version(1, 8), V);
             Assert.False(BE_Version.Get(ref V, Unit.Hex(108), 0x1230));
+
+            V = null;
+            Assert.True(BE_Version.Get(ref V, Encoding.ASCII.GetBytes(Unit.Record(0, 0, new byte[32]) + Unit.Record(0, 0x1000, 205, 0, 0, 0))));
+            Assert.Equal(new Version(2, 5), V);
         }
 
         static BE_UpdateType.ProgramError Program(BE_Device Device, byte[] Hex, Action<int> Status)
@@ -97,8 +107,10 @@ namespace Tests
             BE_Device Device = Unit.Connect();
             int Percent = -1;
 
+            Assert.False(Device.Update.Busy);
             Assert.Equal(BE_UpdateType.ProgramError.Ok, Program(Device, Unit.Hex(107), P => Percent = P));
             Assert.Equal(100, Percent);
+            Assert.False(Device.Update.Busy);
             Unit.Pump(() => Device.IsConnected && Device.System.Information.Mode == BE_SystemType.RunningMode.Firmware);
         }
 
@@ -112,13 +124,16 @@ namespace Tests
         }
 
         [Fact]
-        public void UpdateOfAHexFileWithAWrongChecksumEndsInFileError()
+        public void UpdateOfAHexFileWithAWrongChecksumOrLongRecordsEndsInFileError()
         {
             BE_Device Device = Unit.Connect();
             string Text = Encoding.ASCII.GetString(Unit.Hex(107));
             byte[] Broken = Encoding.ASCII.GetBytes(Text.Substring(0, 20) + (Text[20] == '0' ? '1' : '0') + Text.Substring(21));
 
             Assert.Equal(BE_UpdateType.ProgramError.FileError, Program(Device, Broken, P => { }));
+            // A programming slot takes records of at most 16 data bytes.
+            byte[] Long = Encoding.ASCII.GetBytes(Unit.Record(0, 0, new byte[32]) + Unit.Record(1, 0));
+            Assert.Equal(BE_UpdateType.ProgramError.FileError, Program(Device, Long, P => { }));
             Assert.Equal(BE_SystemType.RunningMode.Firmware, Device.System.Information.Mode);
         }
     }

@@ -173,7 +173,8 @@ namespace GallaRel
         /// </summary>
         private void Notifier_Arrival(object sender, USBEvent e)
         {
-            // Replaces Device without disposing of a previous instance.
+            // A device already open is released before it is replaced.
+            if (Device != null) Device.Dispose();
             Device = USBDevice.GetSingleDevice(((USBNotifier)sender).Guid);
             if (Device != null)
             {

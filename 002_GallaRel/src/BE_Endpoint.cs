@@ -92,10 +92,10 @@ namespace GallaRel
         {
             byte[] BR;
 
+            // Opened outside the try, so a failed Open leaves no mutex to release.
+            Open();
             try
             {
-                Open();
-
                 byte[] BW;
                 if (WriteD == null)
                 {

@@ -263,10 +263,9 @@ namespace GallaRel
                 throw new Exception("Unknow save address");
             }
             
+            Endpoint.Open();
             try
             {
-                Endpoint.Open();
-
                 // The second byte is left at zero.
                 byte[] BW = new byte[2];
                 BW[0] = _SaveA;

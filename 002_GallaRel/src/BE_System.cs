@@ -20,11 +20,11 @@ namespace GallaRel
         /// <param name="Mode">Mode to let the system boot in (Firmware / Bootloader)</param>
         public void Reboot(BE_SystemType.RunningMode Mode)
         {
+            // Open takes the shared endpoint mutex and throws if no device is attached, so it
+            // stays outside the try and the finally below only releases what was taken.
+            Device.Endpoints[2].Open();
             try
             {
-                // Open takes the shared endpoint mutex and throws if no device is attached, so the
-                // finally below must only release what was actually taken.
-                Device.Endpoints[2].Open();
                 byte[] BW = new byte[2];
 
                 // Command byte 0xFE selects reboot; the second byte carries the RunningMode value
@@ -62,10 +62,9 @@ namespace GallaRel
             // has fully succeeded.
             BE_SystemType.Information Information = new BE_SystemType.Information();
 
+            Device.Endpoints[2].Open();
             try
             {
-                Device.Endpoints[2].Open();
-
                 byte[] BW = new byte[1];
 
                 BW[0] = 0xFF;
@@ -149,10 +148,9 @@ namespace GallaRel
         /// <param name="DT">New UTC time / date</param>
         public void SetDateTimeUTC(DateTime DT)
         {
+            Device.Endpoints[2].Open();
             try
             {
-                Device.Endpoints[2].Open();
-
                 // 0x22 = 34 bytes, made of the command and sub-command followed by eight
                 // little-endian UInt32 fields from offset 2 to offset 30.
                 byte[] BW = new byte[0x22];
@@ -233,10 +231,9 @@ namespace GallaRel
         public DateTime GetDateTimeUTC()
         {
             DateTime DT;
+            Device.Endpoints[2].Open();
             try
             {
-                Device.Endpoints[2].Open();
-
                 byte[] BW = new byte[2];
 
                 BW[0] = 0xFD;

@@ -32,6 +32,7 @@ namespace GallaRel
         public event BE_UpdateEvent.FinishEventHandler FinishChanged;
         private void FinishEvent(BE_UpdateType.ProgramError DE)
         {
+            TMainThreadRun = false;
             FinishEventArgs E = new FinishEventArgs(DE);
 
             if (FinishChanged != null)
@@ -51,9 +52,9 @@ namespace GallaRel
         }
         
         /// <summary>
-        /// Set to true on construction, so Busy reports true before any update has started.
+        /// True from Program until the update finishes, as FinishChanged is raised.
         /// </summary>
-        private bool TMainThreadRun = true;
+        private bool TMainThreadRun = false;
         private byte[] _SoftwareData;
 
         /// <summary>
@@ -109,17 +110,15 @@ namespace GallaRel
             Console.WriteLine("File Length: " + _SoftwareData.Length.ToString());
             string HEX = Encoding.ASCII.GetString(_SoftwareData);
 
-            // Assumes CRLF line ends; the last element after the final newline is dropped as
-            // empty.
+            // The element after a final newline is empty and dropped.
             string[] Lines = HEX.Split('\n');
-            Array.Resize(ref Lines, Lines.Length - 1);
+            if (Lines[Lines.Length - 1].Length == 0) Array.Resize(ref Lines, Lines.Length - 1);
 
             // Remove CR
             for (int I = 0; I < Lines.Length; I++)
             {
-                // Removes the trailing CR and throws on an empty line, which happens when the file
-                // has no final newline.
-                Lines[I] = Lines[I].Substring(0, Lines[I].Length - 1);
+                // Removes the trailing CR of CRLF line ends.
+                Lines[I] = Lines[I].TrimEnd('\r');
             }
 
             if (!BE_UpdateHex.Verify(Lines))

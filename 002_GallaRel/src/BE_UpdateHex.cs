@@ -26,7 +26,8 @@ namespace GallaRel
                     }
 
                     // check Size
-                    if (Line[0] + (1 + 4) != LineLength)
+                    // A programming slot holds 21 bytes, so a record carries at most 16 data bytes.
+                    if (Line[0] + (1 + 4) != LineLength || Line[0] > 16)
                     {
                        Console.WriteLine("Hex Line Size Error! Line: " + Count);
                        return false;
@@ -82,7 +83,7 @@ namespace GallaRel
                 // Data omzetten
                 Byte[] Data = new Byte[16];
 
-                for (int Count = 0; Count < line[0]; Count++)
+                for (int Count = 0; Count < line[0] && Count < Data.Length; Count++)
                     Data[Count] = line[Count + 4];
 
                 Hex = new BE_UpdateType.HexData(

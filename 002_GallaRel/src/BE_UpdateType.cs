@@ -32,8 +32,8 @@ namespace GallaRel
             public readonly UInt16 Adress;
             public readonly HexType Type;
             /// <summary>
-            /// Always 16 bytes when built by Decoder. Only the first DataSize bytes come from the
-            /// record.
+            /// Always 16 bytes when built by Decoder. Only the first DataSize bytes, at most 16, come
+            /// from the record.
             /// </summary>
             public readonly byte[] Data;
 

@@ -27,14 +27,13 @@ namespace GallaRel
             // a newline. If the file has no trailing newline, its real last line is lost instead.
             Array.Resize<string>(ref Lines, Lines.Length - 1);
 
-            // Each line is assumed to end in '\r'. An empty line here makes Substring throw,
-            // because its length minus one is -1.
+            // A trailing '\r' (CRLF line ends) is removed from each line.
             for (int Count = 0; Count < Lines.Length; Count++)
             {
                     ////////////////////////////////////////////
                     ////     ! Laatste teken verwijderen!   ////
                     ////////////////////////////////////////////
-                    Lines[Count] = Lines[Count].Substring(0, Lines[Count].Length-1);
+                    Lines[Count] = Lines[Count].TrimEnd('\r');
             }
 
             for (int C = 0; C < Lines.Length; C++)
@@ -115,7 +114,7 @@ namespace GallaRel
             uint XAdress = 0;
 
             // Same line preparation as the other overload: the element after the last '\n' is
-            // dropped and one trailing character is cut from each line.
+            // dropped and a trailing '\r' is cut from each line.
             String Hexs = System.Text.Encoding.ASCII.GetString(Hexd);
             string[] Lines = Hexs.Split('\n');
             Array.Resize<string>(ref Lines, Lines.Length - 1);
@@ -125,7 +124,7 @@ namespace GallaRel
                     ////////////////////////////////////////////
                     ////     ! Laatste teken verwijderen!   ////
                     ////////////////////////////////////////////
-                    Lines[Count] = Lines[Count].Substring(0, Lines[Count].Length-1);
+                    Lines[Count] = Lines[Count].TrimEnd('\r');
             }
 
             for (int C = 0; C < Lines.Length; C++)
