@@ -84,7 +84,7 @@ namespace GallaRel
             this.Update.Device = this;
             
             // Create endpoint objects
-            for (int I = 0; I < 16; I++)
+            for (int I = 0; I < Endpoints.Length; I++)
             {
                 // All 16 slots are filled so that any endpoint index can be used without a null
                 // check.

@@ -21,16 +21,16 @@ namespace GallaRel
         private T ByteArrayToStructure(byte[] bytes)
         {
             GCHandle Handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
-            T stuff = (T)Marshal.PtrToStructure(Handle.AddrOfPinnedObject(), typeof(T));
+            T Structure = (T)Marshal.PtrToStructure(Handle.AddrOfPinnedObject(), typeof(T));
             Handle.Free();
-            return stuff;
+            return Structure;
         }
 
-        private byte[] StructureArrayToByte(T stuff)
+        private byte[] StructureArrayToByte(T Structure)
         {
-            int len = Marshal.SizeOf(stuff);
+            int len = Marshal.SizeOf(Structure);
             IntPtr Handle = Marshal.AllocHGlobal(len);
-            Marshal.StructureToPtr(stuff, Handle, false);
+            Marshal.StructureToPtr(Structure, Handle, false);
             byte[] Bytes = new byte[len];
             Marshal.Copy(Handle, Bytes, 0, len);
             Marshal.FreeHGlobal(Handle);
@@ -154,8 +154,8 @@ namespace GallaRel
                     BW[1] = R;
 
                     // Positie in Byte-Array opvragen
-                    byte[] _B = BitConverter.GetBytes(Convert.ToUInt16(i));
-                    System.Array.Copy(_B, 0, BW, 2, 2);
+                    byte[] _Offset = BitConverter.GetBytes(Convert.ToUInt16(i));
+                    System.Array.Copy(_Offset, 0, BW, 2, 2);
 
                     Endpoint.Write(BW);
                     byte[] BR = Endpoint.Read();
@@ -166,7 +166,7 @@ namespace GallaRel
                     }
 
                     // Opgevraagde data kopieren naar buffer
-                    System.Array.Copy(BR, 1, _Buffer, i, (int)R);
+                    System.Array.Copy(BR, 1, _Buffer, i, R);
                 }
             }
             catch (Exception Ex)
@@ -229,11 +229,11 @@ namespace GallaRel
                     BW[1] = R;
 
                     // Positie in Byte-Array opvragen
-                    byte[] _B = BitConverter.GetBytes(Convert.ToUInt16(i));
-                    System.Array.Copy(_B, 0, BW, 2, 2);
+                    byte[] _Offset = BitConverter.GetBytes(Convert.ToUInt16(i));
+                    System.Array.Copy(_Offset, 0, BW, 2, 2);
 
                     // Kopieren bytes naar pakket
-                    System.Array.Copy(_Buffer, i, BW, 4, (int)R);
+                    System.Array.Copy(_Buffer, i, BW, 4, R);
 
                     Endpoint.Write(BW);
                     byte[] BR = Endpoint.Read();

@@ -84,9 +84,7 @@ namespace GallaRel
                 // mode byte still yields a RunningMode value.
                 Information.Mode = (BE_SystemType.RunningMode)Enum.Parse(typeof(BE_SystemType.RunningMode), BR[1].ToString());
 
-                UInt32 _Version = 0;
-
-                _Version = BitConverter.ToUInt32(BR, 6);
+                UInt32 _Version = BitConverter.ToUInt32(BR, 6);
                 // Versions arrive as little-endian UInt32 values holding major*100+minor, so 203
                 // becomes version 2.3.
                 Information.Hardware = new Version((int)(_Version / 100), (int)(_Version - ((_Version / 100) * 100)));
@@ -154,8 +152,8 @@ namespace GallaRel
                 // 0x22 = 34 bytes, made of the command and sub-command followed by eight
                 // little-endian UInt32 fields from offset 2 to offset 30.
                 byte[] BW = new byte[0x22];
-                UInt32 _Time = 0;
-                byte[] _Buffer = new byte[4];
+                UInt32 _Time;
+                byte[] _Buffer;
 
                 BW[0] = 0xFD;
                 // Sub-command 0x01 sets the clock, while 0x00 reads it in GetDateTimeUTC.

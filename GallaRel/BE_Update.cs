@@ -221,8 +221,8 @@ namespace GallaRel
 
                     if (ReadPos < Lines.Length)
                     {
-                        byte[] B0 = BE_UpdateHex.StringToBytes(Lines[ReadPos]);
-                        System.Array.Copy(B0, 0, BW, P + 1, B0.Length);
+                        byte[] Record = BE_UpdateHex.StringToBytes(Lines[ReadPos]);
+                        System.Array.Copy(Record, 0, BW, P + 1, Record.Length);
                         ReadPos++;
                     }
                     else
@@ -234,8 +234,8 @@ namespace GallaRel
 
                     if (ReadPos < Lines.Length)
                     {
-                        byte[] B0 = BE_UpdateHex.StringToBytes(Lines[ReadPos]);
-                        System.Array.Copy(B0, 0, BW, P + 22, B0.Length);
+                        byte[] Record = BE_UpdateHex.StringToBytes(Lines[ReadPos]);
+                        System.Array.Copy(Record, 0, BW, P + 22, Record.Length);
                         ReadPos++;
                     }
                     else
@@ -245,8 +245,8 @@ namespace GallaRel
 
                     if (ReadPos < Lines.Length)
                     {
-                        byte[] B0 = BE_UpdateHex.StringToBytes(Lines[ReadPos]);
-                        System.Array.Copy(B0, 0, BW, P + 43, B0.Length);
+                        byte[] Record = BE_UpdateHex.StringToBytes(Lines[ReadPos]);
+                        System.Array.Copy(Record, 0, BW, P + 43, Record.Length);
                         ReadPos++;
                     }
                     else
@@ -366,7 +366,7 @@ namespace GallaRel
         /// <summary>
         /// Retrieves the programming status of the system
         /// </summary>
-        private void GetProgramStatus(int Line1Count, int MaxLines, out UInt32 Line, out UInt32 LineMax, out BE_UpdateType.HexProgramStatus ProgramStatus)
+        private void GetProgramStatus(int LinesSent, int MaxLines, out UInt32 Line, out UInt32 LineMax, out BE_UpdateType.HexProgramStatus ProgramStatus)
         {
             // 9 bytes made of command 0xFC, the total line count at offset 1 and the number of
             // lines sent at offset 5, both little-endian UInt32.
@@ -375,13 +375,13 @@ namespace GallaRel
             BW[0] = 0xFC;
 
             UInt32 _Count;
-            byte[] _Buffer = new byte[4];
+            byte[] _Buffer;
 
             _Count = (UInt32)MaxLines;
             _Buffer = BitConverter.GetBytes(_Count);
             System.Array.Copy(_Buffer, 0, BW, 1, 4);
 
-            _Count = (UInt32)Line1Count;
+            _Count = (UInt32)LinesSent;
             _Buffer = BitConverter.GetBytes(_Count);
             System.Array.Copy(_Buffer, 0, BW, 5, 4);
 

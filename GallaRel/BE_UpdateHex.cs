@@ -42,7 +42,7 @@ namespace GallaRel
                     }
 
                     // check End
-                    if ((Count == (Hex.Length - 1)) && ((UInt16)Line[3] != 0x01))
+                    if ((Count == (Hex.Length - 1)) && ((BE_UpdateType.HexType)Line[3] != BE_UpdateType.HexType.End))
                     {
                         Console.WriteLine("Hex End Error!");
                         return false;
@@ -88,11 +88,9 @@ namespace GallaRel
 
                 Hex = new BE_UpdateType.HexData(
                     line[0],                                                   //Size
-                    Convert.ToUInt16((UInt16)line[1] << 8 | (UInt16)line[2]),  //Adress
+                    Convert.ToUInt16(line[1] << 8 | line[2]),  //Adress
                     (BE_UpdateType.HexType)Enum.Parse(typeof(BE_UpdateType.HexType), line[3].ToString()), //Type
-                    new Byte[16] { Data[0],
-                        Data[1],Data[2],Data[3],Data[4],Data[5],Data[6],
-                        Data[7],Data[8],Data[9],Data[10],Data[11],Data[12],Data[13],Data[14],Data[15] }); //Data
+                    Data); //Data
             }
             else
             {

@@ -71,7 +71,7 @@ namespace GallaRel
                         // the version is read from 0x00001000.
                         if (Version_Flag)
                         {
-                            Version_Address = (uint)Adress + Hex.Adress + 4096u;
+                            Version_Address = Adress + Hex.Adress + 4096u;
                             Version_Flag = false;
                         }
                         // Matches only a record that starts exactly at the target address. A
@@ -81,7 +81,7 @@ namespace GallaRel
                             // Takes the low 16 bits of the first four data bytes, little-endian,
                             // as a decimal number. For example, 0x0067 = 103 becomes Version 1.3,
                             // major = 103/100 and minor = 103%100.
-                            UInt32 Myversion = (UInt32)(0x0000FFFF & BitConverter.ToUInt32(Hex.Data, 0));
+                            UInt32 Myversion = 0x0000FFFF & BitConverter.ToUInt32(Hex.Data, 0);
                             V = new Version((int)(Myversion / 100), (int)Myversion - (int)((Myversion / 100) * 100));
                             return true;
                         }
@@ -158,7 +158,7 @@ namespace GallaRel
                         // compared with the record offset alone.
                         if (Adress == (XAdress + Hex.Adress))
                         {
-                            UInt32  Myversion = (UInt32)(0x0000FFFF & BitConverter.ToUInt32(Hex.Data, 0));
+                            UInt32  Myversion = 0x0000FFFF & BitConverter.ToUInt32(Hex.Data, 0);
                             V = new Version((int)(Myversion / 100), (int)Myversion - (int)((Myversion / 100) * 100));
                             return true;
                         }

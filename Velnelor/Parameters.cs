@@ -696,24 +696,24 @@ namespace Velnelor
         public static T ByteArrayToStructure<T>(byte[] bytes) where T : struct
         {
             GCHandle handle = GCHandle.Alloc(bytes, GCHandleType.Pinned);
-            T stuff = (T)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(T));
+            T structure = (T)Marshal.PtrToStructure(handle.AddrOfPinnedObject(), typeof(T));
             // The handle is freed only on the normal path; if PtrToStructure throws, the pin is
             // not released.
             handle.Free();
-            return stuff;
+            return structure;
         }
 
         /// <summary>
         /// Copies the structure into unmanaged memory and back into a byte array of exactly its
         /// marshalled size, ready to send to the unit.
         /// </summary>
-        public static byte[] StructureArrayToByte<T>(T stuff) where T : struct
+        public static byte[] StructureArrayToByte<T>(T structure) where T : struct
         {
-            int rawsize = Marshal.SizeOf(stuff);
+            int rawsize = Marshal.SizeOf(structure);
             IntPtr buffer = Marshal.AllocHGlobal(rawsize);
             // false because the freshly allocated buffer holds no earlier structure whose fields
             // would need releasing.
-            Marshal.StructureToPtr(stuff, buffer, false);
+            Marshal.StructureToPtr(structure, buffer, false);
             byte[] rawdata = new byte[rawsize];
             Marshal.Copy(buffer, rawdata, 0, rawsize);
             Marshal.FreeHGlobal(buffer);
