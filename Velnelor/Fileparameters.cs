@@ -78,15 +78,15 @@ namespace Velnelor
             // padded files are rejected.
             if (File_Length != Data.Length - 8) throw (new Exception("file size error"));
 
-            byte[] Data2 = new byte[Data.Length - 8];
-            Array.Copy(Data, 8, Data2, 0, Data2.Length);
+            byte[] Payload = new byte[Data.Length - 8];
+            Array.Copy(Data, 8, Payload, 0, Payload.Length);
 
             int CRC = 0;
 
             CRCModbus CRCcheck = new CRCModbus();
-            for (int i = 0; i < Data2.Length; i++)
+            for (int i = 0; i < Payload.Length; i++)
             {
-                CRC = CRCcheck.CRCCheck(CRC, Data2[i]);
+                CRC = CRCcheck.CRCCheck(CRC, Payload[i]);
             }
 
             if (CRC != File_CRC) throw (new Exception("CRC error"));
@@ -96,7 +96,7 @@ namespace Velnelor
             if (Version_in_File > Version_of_Program) throw (new Exception("File version error"));
 
 
-            Config = Parameters.ByteArrayToStructure<Parameters.TParametersConfig>(Data2);
+            Config = Parameters.ByteArrayToStructure<Parameters.TParametersConfig>(Payload);
         }
 
 

@@ -18,11 +18,11 @@ namespace Velnelor
             spinEdit3.Value = Parameters.Config.DateTime.TimeZone;
             toggleSwitch1.IsOn = Convert.ToBoolean(Parameters.Config.DateTime.AutoDayLightSaving);
 
-            comboBoxEdit3.SelectedIndex = (int)Parameters.Config.OutputSelect.Output1;
-            comboBoxEdit4.SelectedIndex = (int)Parameters.Config.OutputSelect.Output2;
+            comboBoxEdit3.SelectedIndex = Parameters.Config.OutputSelect.Output1;
+            comboBoxEdit4.SelectedIndex = Parameters.Config.OutputSelect.Output2;
 
-            comboBoxEdit1.SelectedIndex = (int)Parameters.Config.Modbus.Baudrate;
-            comboBoxEdit2.SelectedIndex = (int)Parameters.Config.Modbus.Parity;
+            comboBoxEdit1.SelectedIndex = Parameters.Config.Modbus.Baudrate;
+            comboBoxEdit2.SelectedIndex = Parameters.Config.Modbus.Parity;
             spinEdit1.Value = Parameters.Config.Modbus.Stopbit;
             spinEdit2.Value = Parameters.Config.Modbus.SlaveID;
 
@@ -65,7 +65,7 @@ namespace Velnelor
                 groupControl23.Visible = false;
             }
 
-            radioGroup1.SelectedIndex = (int)Parameters.Config.CO2_RV.Mode;
+            radioGroup1.SelectedIndex = Parameters.Config.CO2_RV.Mode;
             spinEdit7.Value = Parameters.Config.CO2_RV.Co2_MaxPPM;
             spinEdit8.Value = Parameters.Config.CO2_RV.Co2_Set;
             spinEdit9.Value = Parameters.Config.CO2_RV.Co2_P;
@@ -81,7 +81,7 @@ namespace Velnelor
 
             toggleSwitch7.IsOn = Convert.ToBoolean(Parameters.Config.Schedule.Mode);
             // Assumes both KP and ScheduleProg hold at least 20 entries.
-            for (int i = 0; i < 20; i++)
+            for (int i = 0; i < KP.Length; i++)
             {
                 KP[i].Actief = Convert.ToBoolean(Parameters.Config.ScheduleProg[i].Mode);
                 KP[i].Dagen = Parameters.Config.ScheduleProg[i].Days;
@@ -95,7 +95,7 @@ namespace Velnelor
 
 
             toggleSwitch2.IsOn = Convert.ToBoolean(Parameters.Config.Externe_Brand.Mode);
-            comboBoxEdit5.SelectedIndex = (int)Parameters.Config.Externe_Brand.InputSelect;
+            comboBoxEdit5.SelectedIndex = Parameters.Config.Externe_Brand.InputSelect;
             spinEdit14.Value = Parameters.Config.Externe_Brand.Ventilation_AV;
             spinEdit15.Value = Parameters.Config.Externe_Brand.Ventilation_TV;
             spinEdit16.Value = Parameters.Config.Externe_Brand.Bypass;
@@ -105,18 +105,18 @@ namespace Velnelor
 
 
             toggleSwitch3.IsOn = Convert.ToBoolean(Parameters.Config.Douche.Mode);
-            comboBoxEdit6.SelectedIndex = (int)Parameters.Config.Douche.InputSelect;
+            comboBoxEdit6.SelectedIndex = Parameters.Config.Douche.InputSelect;
             spinEdit19.Value = Parameters.Config.Douche_Ventilation_AV;
             spinEdit58.Value = Parameters.Config.Douche_Ventilation_TV;
             spinEdit20.Value = Parameters.Config.Douche.Nadraaien;
 
             toggleSwitch4.IsOn = Convert.ToBoolean(Parameters.Config.Openhaard.Mode);
-            comboBoxEdit7.SelectedIndex = (int)Parameters.Config.Openhaard.InputSelect;
+            comboBoxEdit7.SelectedIndex = Parameters.Config.Openhaard.InputSelect;
             spinEdit22.Value = Parameters.Config.Openhaard.Ventilation_AV;
             spinEdit21.Value = Parameters.Config.Openhaard.Ventilation_TV;
 
             toggleSwitch5.IsOn = Convert.ToBoolean(Parameters.Config.Afzuigkap.Mode);
-            comboBoxEdit8.SelectedIndex = (int)Parameters.Config.Afzuigkap.InputSelect;
+            comboBoxEdit8.SelectedIndex = Parameters.Config.Afzuigkap.InputSelect;
             spinEdit24.Value = Parameters.Config.Afzuigkap.Ventilation_AV;
             spinEdit23.Value = Parameters.Config.Afzuigkap.Ventilation_TV;
 
@@ -133,11 +133,11 @@ namespace Velnelor
             spinEdit35.Value = Convert.ToDecimal(Parameters.Config.Compensatie.WinterStart);
             spinEdit34.Value = Convert.ToDecimal(Parameters.Config.Compensatie.WinterStop);
 
-            comboBoxEdit11.SelectedIndex = (int)Parameters.Config.Ijsbeveiliging.Mode;
+            comboBoxEdit11.SelectedIndex = Parameters.Config.Ijsbeveiliging.Mode;
             spinEdit44.Value = Convert.ToDecimal(Parameters.Config.Ijsbeveiliging.Start);
             spinEdit45.Value = Convert.ToDecimal(Parameters.Config.Ijsbeveiliging.Stop);
 
-            radioGroup2.SelectedIndex = (int)Parameters.Config.Verwarmer.Mode;
+            radioGroup2.SelectedIndex = Parameters.Config.Verwarmer.Mode;
             spinEdit37.Value = Parameters.Config.Verwarmer.Voor_P;
             spinEdit36.Value = Parameters.Config.Verwarmer.Voor_I;
             spinEdit40.Value = Convert.ToDecimal(Parameters.Config.Verwarmer.Voor_Setpoint);
@@ -218,8 +218,7 @@ namespace Velnelor
             }
             catch
             {
-                System.Resources.ResourceManager rm = new System.Resources.ResourceManager("Velnelor.Language.Other", System.Reflection.Assembly.GetExecutingAssembly());
-                XtraMessageBox.Show(rm.GetString("Main_Save_Error"), "", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                XtraMessageBox.Show(resources.GetString("Main_Save_Error"), "", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
             ControlsToStruct();
         }
@@ -229,12 +228,11 @@ namespace Velnelor
             {
                 // Sends command byte 5 on endpoint 2. Any exception is reported as a failed
                 // filter-alarm reset.
-                Device.Endpoints[2].CompleteWriteReadProcess((Byte)5);
+                Device.Endpoints[2].CompleteWriteReadProcess(5);
             }
             catch
             {
-                System.Resources.ResourceManager rm = new System.Resources.ResourceManager("Velnelor.Language.Other", System.Reflection.Assembly.GetExecutingAssembly());
-                XtraMessageBox.Show(rm.GetString("Main_Reset_Filter_Error"), "Reset mislukt", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                XtraMessageBox.Show(resources.GetString("Main_Reset_Filter_Error"), "Reset mislukt", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
         /// <summary>
@@ -451,13 +449,11 @@ namespace Velnelor
                 // The unit is sent UTC, not local time. The success message only shows if the call
                 // did not throw.
                 Device.System.SetDateTimeUTC(DateTime.UtcNow);
-                System.Resources.ResourceManager rm = new System.Resources.ResourceManager("Velnelor.Language.Other", System.Reflection.Assembly.GetExecutingAssembly());
-                XtraMessageBox.Show(rm.GetString("Main_Save_Date_OK"), "", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                XtraMessageBox.Show(resources.GetString("Main_Save_Date_OK"), "", MessageBoxButtons.OK, MessageBoxIcon.Information);
             }
             catch
             {
-                System.Resources.ResourceManager rm = new System.Resources.ResourceManager("Velnelor.Language.Other", System.Reflection.Assembly.GetExecutingAssembly());
-                XtraMessageBox.Show(rm.GetString("Main_Save_Date_Error"),"", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                XtraMessageBox.Show(resources.GetString("Main_Save_Date_Error"),"", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
         private void simpleButton8_Click(object sender, EventArgs e)
@@ -477,8 +473,7 @@ namespace Velnelor
             }
             catch
             {
-                System.Resources.ResourceManager rm = new System.Resources.ResourceManager("Velnelor.Language.Other", System.Reflection.Assembly.GetExecutingAssembly());
-                XtraMessageBox.Show(rm.GetString("Main_Save_Error"), "", MessageBoxButtons.OK, MessageBoxIcon.Error);
+                XtraMessageBox.Show(resources.GetString("Main_Save_Error"), "", MessageBoxButtons.OK, MessageBoxIcon.Error);
             }
         }
         private void simpleButton7_Click(object sender, EventArgs e)

@@ -77,7 +77,7 @@ namespace Velnelor
                     KP[index].Location = new System.Drawing.Point(x * 201 + 10, y * 210 + 3);
                     xtraScrollableControl1.Controls.Add(this.KP[index]);
                     index++;
-                    if (index >= 20) break;
+                    if (index >= KP.Length) break;
                 }
             }
         }
@@ -91,7 +91,6 @@ namespace Velnelor
             DevExpress.XtraEditors.ImageComboBoxEdit iv = (DevExpress.XtraEditors.ImageComboBoxEdit)sender;
             if (Settings.Default.Language != iv.EditValue.ToString())
             {
-                ResourceManager resources = new ResourceManager("Velnelor.Language.Other", Assembly.GetExecutingAssembly());
                 // Answering No falls through to the revert below. Setting EditValue fires this
                 // handler again, but the values now match, so nothing is shown twice.
                 if (DevExpress.XtraEditors.XtraMessageBox.Show(resources.GetString("Main_Restart_Taal"), "", MessageBoxButtons.YesNo, MessageBoxIcon.Question) == DialogResult.Yes)
@@ -117,7 +116,6 @@ namespace Velnelor
             // RO_Timer stays off.
             if (Information.Mode == BE_SystemType.RunningMode.Bootloader)
             {
-                ResourceManager resources = new ResourceManager("Velnelor.Language.Other", Assembly.GetExecutingAssembly());
                 Text = String.Format(resources.GetString("Main_Verbonden_bootloader"), Information.Bootloader.Major, Information.Bootloader.Minor);
                 simpleButton1.Enabled = false;
                 simpleButton2.Enabled = true;
@@ -130,7 +128,6 @@ namespace Velnelor
             }
             else
             {
-                ResourceManager resources = new ResourceManager("Velnelor.Language.Other", Assembly.GetExecutingAssembly());
                 Text = String.Format(resources.GetString("Main_Verbonden"), Information.Firmware.Major, Information.Firmware.Minor);
                 xtraTabControl1.Enabled = true;
                 simpleButton1.Enabled = true;
@@ -159,7 +156,6 @@ namespace Velnelor
             simpleButton7.Enabled = false;
             simpleButton8.Enabled = false;
             xtraTabControl1.Enabled = false;
-            ResourceManager resources = new ResourceManager("Velnelor.Language.Other", Assembly.GetExecutingAssembly());
             Text = resources.GetString("Main_NietVerbonden");
             RO_Timer.Enabled = false;
             pictureEdit1.Refresh();
@@ -284,7 +280,7 @@ namespace Velnelor
           
             // Each KP[i] maps to ScheduleProg[i], so ScheduleProg must hold at least the 20
             // programs created in the constructor.
-            for (int i = 0; i < 20; i++)
+            for (int i = 0; i < KP.Length; i++)
             {
                 Parameters.Config.ScheduleProg[i].Mode = Convert.ToByte(KP[i].Actief);
                 Parameters.Config.ScheduleProg[i].Days = KP[i].Dagen;
